@@ -1,0 +1,3 @@
+namespace Priveren.Messaging.WorkgroupShare.Providers {
+    public abstract class WgsAddressProvider : WgsSubTableProvider<WgsAddress, WgsAddressCollection> { }
+}

@@ -1,0 +1,4 @@
+namespace Priveren.Messaging.WorkgroupShare.Providers {
+	public abstract class WgsAppointmentProvider : WgsTableProvider<WgsAppointment, WgsAppointmentCollection> {
+	}
+}
