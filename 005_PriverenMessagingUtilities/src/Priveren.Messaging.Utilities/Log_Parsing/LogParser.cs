@@ -132,6 +132,8 @@ namespace Priveren.Messaging.Utilities.Log_Parsing
                             // add only if it is not already there
                             if(!messageIDexist)
                                 sessions.Add(sessionID, true);
+                            else
+                                sessions[sessionID] = true;
 
                             numResultsAdded++;
                         }
