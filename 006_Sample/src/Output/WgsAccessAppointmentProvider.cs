@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.Data.Odbc;
 
-using Priveren.Utilities;
-
 namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 {
 	public class WgsAccessAppointmentProvider : WgsAppointmentProvider

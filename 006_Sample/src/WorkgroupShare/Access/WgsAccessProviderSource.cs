@@ -183,7 +183,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 			}
 		}
 
-		public void IncrementUsedTables(int newTablesUsed)
+		public void IncrementUsedTables(int newTablesUsed = 1)
 		{
 			using (TimedLock.Lock(connection))
 			{

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Odbc;
 using System.Text;
 using Priveren.Messaging.Utilities;
-using Priveren.Messaging.WorkgroupShare.Providers.Sql.Internal;
 
 namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 {

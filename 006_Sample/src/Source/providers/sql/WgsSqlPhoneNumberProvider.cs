@@ -1,7 +1,6 @@
 using System.Data;
 using System.Data.Odbc;
 using Priveren.Messaging.Diagnostics;
-using Priveren.Messaging.Email;
 
 namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Text;
-using Priveren.Messaging.External.Sql;
 
 namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 {

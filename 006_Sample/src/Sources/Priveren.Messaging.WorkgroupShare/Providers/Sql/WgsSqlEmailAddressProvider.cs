@@ -1,8 +1,6 @@
 using System;
 using System.Data.Odbc;
 
-using Priveren.Messaging.Utilities.Data;
-
 namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 {
     /// <summary>

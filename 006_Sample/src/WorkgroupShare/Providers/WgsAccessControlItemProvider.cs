@@ -1,0 +1,6 @@
+namespace Priveren.Messaging.WorkgroupShare.Providers
+{
+    public abstract class WgsAccessControlItemProvider : WgsProvider<WgsAccessControlItem>
+    {
+    }
+}
