@@ -410,7 +410,8 @@ create table EasFolderSync (
 );
 
 -- ItemType: EasCacheItemType.
-create table EasCacheItems (
+create table EasCacheItem (
+    Id integer primary key autoincrement,
     DeviceId integer,
     ItemType integer,
     FolderId uniqueidentifier,
