@@ -132,24 +132,30 @@ namespace Priveren.Messaging.Tests.WorkgroupShare
         [Theory]
         [InlineData(typeof(WgsSqlProviderSource))]
         [InlineData(typeof(WgsAccessProviderSource))]
-        public void DeleteRemovesSubFoldersAndTheirContacts(Type sourceType)
+        public void DeleteRemovesSubFoldersAndTheirItems(Type sourceType)
         {
             WgsProviderSource source = Open(sourceType);
             this.folders = source.GetProvider<WgsFolderProvider>();
             var contacts = source.GetProvider<WgsContactProvider>();
+            var noteItems = source.GetProvider<WgsNoteItemProvider>();
             WgsFolder top = Add("Contacts", "Contacts");
             WgsFolder sub = Add("Friends", "Contacts", top.Id);
+            WgsFolder notesFolder = Add("Notes", "NoteItems", top.Id);
             var inTop = new WgsContact { Name = "Ann", Owner = 1, Folder = top.Id };
             var inSub = new WgsContact { Name = "Bob", Owner = 1, Folder = sub.Id };
+            var inNotes = new WgsNoteItem { Name = "Call Bob", OwnerId = 1, Folder = notesFolder.Id };
             contacts.Add(inTop);
             contacts.Add(inSub);
+            noteItems.Add(inNotes);
 
             this.folders.Delete(top.Id);
 
             Assert.False(this.folders.Exists(top.Id));
             Assert.False(this.folders.Exists(sub.Id));
+            Assert.False(this.folders.Exists(notesFolder.Id));
             Assert.False(contacts.Exists(inTop.Id));
             Assert.False(contacts.Exists(inSub.Id));
+            Assert.False(noteItems.Exists(inNotes.Id));
         }
     }
 }

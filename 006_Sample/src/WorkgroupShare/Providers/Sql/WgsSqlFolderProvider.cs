@@ -1380,7 +1380,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 					this.appointmentProvider.Source = this.Source;
 					this.appointmentProvider.DeleteAll(folder.Id);
 					break;
-				case "Notes":
+				case "NoteItems":
 					if( this.noteItemProvider == null )
 					{
 						this.noteItemProvider = new WgsSqlNoteItemProvider();
@@ -1388,7 +1388,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 					this.noteItemProvider.Source = this.Source;
 					this.noteItemProvider.DeleteAll(folder.Id);
 					break;
-				case "Journals":
+				case "Journal":
 					if( this.journalProvider == null )
 					{
 						this.journalProvider = new WgsSqlJournalEntryProvider();

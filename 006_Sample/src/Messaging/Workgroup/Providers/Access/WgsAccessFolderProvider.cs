@@ -1488,13 +1488,13 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 					appointmentProvider.Source = Source;
 					this.appointmentProvider.DeleteAll(folder.Id);
 					break;
-				case "Notes":
+				case "NoteItems":
 					if (this.noteItemProvider == null)
 						this.noteItemProvider = new WgsAccessNoteItemProvider();
 					noteItemProvider.Source = Source;
 					this.noteItemProvider.DeleteAll(folder.Id);
 					break;
-				case "Journals":
+				case "Journal":
 					if (this.journalProvider == null)
 						this.journalProvider = new WgsAccessJournalEntryProvider();
 					journalProvider.Source = Source;
