@@ -30,9 +30,9 @@ namespace Priveren.Messaging.Tests.Rtf
         {
             string rtf = "{\\rtf1\\ansi{\\fonttbl{\\f0 Arial;}{\\f1\\fcharset2 Symbol;}}"
                 + "{\\pntext\\f1\\'b7\\tab}{\\*\\pn\\pnlvlblt\\pnf1\\pnindent0{\\pntxtb\\'b7}}First\\par"
-                + "{\\listtext\\f1\\'b7\\tab}Second\\par{\\listtext 2.\\tab}Third\\par}";
+                + "{\\listtext\\f1\\'b7\\tab}Second\\par{\\listtext 2.\\tab}Third\\par\\bullet  Note\\par}";
 
-            Assert.Equal("-\tFirst" + NL + "-\tSecond" + NL + "2.\tThird" + NL, RtfToTxt.Convert(rtf));
+            Assert.Equal("-\tFirst" + NL + "-\tSecond" + NL + "2.\tThird" + NL + "- Note" + NL, RtfToTxt.Convert(rtf));
         }
 
         [Theory]

@@ -17,7 +17,7 @@ namespace Itenso.Rtf.Support
 
         private static readonly Dictionary<string, string> symbols = new Dictionary<string, string>
         {
-            { "tab", "\t" }, { "~", "\u00a0" }, { "_", "\u2011" }, { "bullet", "\u2022" }, { "emdash", "\u2014" },
+            { "tab", "\t" }, { "~", "\u00a0" }, { "_", "\u2011" }, { "emdash", "\u2014" },
             { "endash", "\u2013" }, { "lquote", "\u2018" }, { "rquote", "\u2019" }, { "ldblquote", "\u201c" },
             { "rdblquote", "\u201d" }
         };
@@ -94,6 +94,10 @@ namespace Itenso.Rtf.Support
                 {
                     listener.Text(((char)(tag.Value & 0xFFFF)).ToString());
                     skip = unicodeSkip;
+                }
+                else if (tag.Name == "bullet")
+                {
+                    listener.Bullet();
                 }
                 else if (symbols.TryGetValue(tag.Name, out string symbol))
                 {

@@ -4,7 +4,7 @@ namespace Itenso.Rtf.Converter.Text
     public class RtfTextConvertSettings
     {
         /// <summary>
-        /// Text written in place of a list item's bullet glyph.
+        /// Text written in place of a \bullet and of a list item's bullet glyph.
         /// </summary>
         public string BulletText { get; set; }
     }

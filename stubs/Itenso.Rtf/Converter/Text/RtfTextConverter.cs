@@ -36,6 +36,11 @@ namespace Itenso.Rtf.Converter.Text
             plainText.Append(Environment.NewLine);
         }
 
+        internal void Bullet()
+        {
+            plainText.Append(settings.BulletText);
+        }
+
         /// <summary>
         /// The text written since start is a list item's mark ({\pntext} or {\listtext}): a mark with no letter or
         /// digit is a bullet, and its glyph gives way to BulletText; numbers stay.
