@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Priveren.Messaging.Framework.TransferEncoding;
 using Xunit;
@@ -27,6 +28,20 @@ namespace Priveren.Messaging.Tests.Framework
                 Assert.Equal((int)'ü', reader.Peek());
                 Assert.Equal(text, reader.ReadToEnd());
                 Assert.Equal(-1, reader.Read());
+            }
+        }
+
+        [Fact]
+        public void DiscardBufferedData_AfterRewind_ReadsFromTheStart()
+        {
+            string text = string.Concat(Enumerable.Range(0, 40).Select(n => "Zeile " + n + ": Grüße aus Köln\r\n"));
+            var stream = new MemoryStream(Encoding.ASCII.GetBytes(Convert.ToBase64String(Encoding.UTF8.GetBytes(text), Base64FormattingOptions.InsertLineBreaks)));
+            using (var reader = new Base64Reader(stream, Encoding.UTF8))
+            {
+                Assert.Equal(text.Substring(0, 10), new string(Enumerable.Range(0, 10).Select(n => (char)reader.Read()).ToArray()));
+                stream.Position = 0;
+                reader.DiscardBufferedData();
+                Assert.Equal(text, reader.ReadToEnd());
             }
         }
     }

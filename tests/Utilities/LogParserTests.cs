@@ -77,9 +77,10 @@ namespace Priveren.Messaging.Tests.Utilities
         {
             LogSearch search = this.Search(id);
             search.SearchType = type;
-            LogParser.DoDetailsIDSearch(search, false);
+            LogParser.DoDetailsIDSearch(search, true);
 
             Assert.Equal(LogLines.Take(6).Skip(first), search.Lines);
+            Assert.Equal(100, search.SearchProgress);
         }
 
         [Fact]

@@ -145,6 +145,7 @@ namespace Priveren.Messaging.Framework.TransferEncoding
             this.DecodedBufferCurrentIndex = 0;
 
             this.CharacterSetDecoder.Reset();
+            this.Base64Decoder = new FromBase64Transform(FromBase64TransformMode.IgnoreWhiteSpaces);
 
             StreamReader streamReader = this.InnerReader as StreamReader;
             if (streamReader != null)

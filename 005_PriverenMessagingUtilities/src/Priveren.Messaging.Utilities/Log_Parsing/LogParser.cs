@@ -329,7 +329,7 @@ namespace Priveren.Messaging.Utilities.Log_Parsing
                     if (ThrowProgressEvents)
                     {
                         // Update stream position and progress, then throw event
-                        streamPosition += lineOfText.Length;
+                        streamPosition += lineOfText.Length + 2;
                         LogSearchObject.SearchProgress = Convert.ToInt32(streamPosition * 100 / reader.BaseStream.Length);
                     }
                 }

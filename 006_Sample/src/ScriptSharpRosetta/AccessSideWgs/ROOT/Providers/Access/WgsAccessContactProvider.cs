@@ -944,7 +944,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
             this.updateContactModifiedCommand = new OdbcCommand("UPDATE " +
                 "(SELECT Contacts.Modified, Folders.LastItemUpdate " +
                 " FROM Contacts, Folders " +
-                " WHERE (Contacts.ID = ? AND Contacts.Owner = Folders.ID)) " +
+                " WHERE (Contacts.ID = ? AND Contacts.Folder = Folders.ID)) " +
                 " SET Modified = ?, LastItemUpdate = ? ");
             this.Source.AddParameter(this.updateContactModifiedCommand, "ID", OdbcType.Int);
             this.Source.AddParameter(this.updateContactModifiedCommand, "Modified", OdbcType.DateTime);
