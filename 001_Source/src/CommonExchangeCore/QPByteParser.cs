@@ -70,6 +70,10 @@ namespace Priveren.Messaging.Framework.TransferEncoding
                     }
 					else	// it is not a valid hex digit
                     {
+                        if (state == 1 && ch == 13 && i + 1 < bufferLength && buffer[startOffset + i + 1] == 10)
+                        {
+                            i++;	// soft line break: skip the LF that follows the CR
+                        }
                         state = 0;						// just to be safe...seems like an error
                                                         // in the message if we encounter this in 
                                                         // valid html
