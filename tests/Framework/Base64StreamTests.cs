@@ -11,14 +11,16 @@ namespace Priveren.Messaging.Tests.Framework
     {
         static readonly byte[] Data = Enumerable.Range(0, 200).Select(i => (byte)(i * 7)).ToArray();
 
-        [Fact]
-        public void Write_EncodesBytesInLinesOfMaxLength()
+        [Theory]
+        [InlineData(25)]
+        [InlineData(1)]
+        public void Write_EncodesBytesInLinesOfMaxLength(int chunk)
         {
             var inner = new MemoryStream();
             var stream = new Base64Stream(inner);
-            for (int offset = 0; offset < Data.Length; offset += 25)
+            for (int offset = 0; offset < Data.Length; offset += chunk)
             {
-                stream.Write(Data, offset, 25);
+                stream.Write(Data, offset, chunk);
             }
             stream.FlushFinalBlock();
 

@@ -156,9 +156,9 @@ namespace Priveren.Messaging.Framework.TransferEncoding
                 // determine the remaining line allowance (before soft line break is required)
                 int lineBytesRemaining = this.MaxBytesPerLine - this.CurrentLineByteCount;
 
-                // do not write the final bytes (if there are less than 3 bytes remaining), doing this has an impact on future 
-                // base64 decode by appending '=' which actually screwsthings up when appending bytes by themselves
-                if (count > 3 && lineBytesRemaining < 1)
+                // insert a soft line break once the line allowance is used up, regardless of the size of the write;
+                // partial blocks stay buffered in the encoder, so no '=' padding is appended here
+                if (lineBytesRemaining < 1)
                 {
                     // write CRLF
                     WriteSoftLineBreak();
