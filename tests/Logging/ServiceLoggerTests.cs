@@ -12,10 +12,11 @@ namespace Priveren.Messaging.Tests.Logging
         {
             FileLog log = baseName == "maint" ? (FileLog)new MaintenanceServiceLogger(this.Dir, "Purger") : new SslCertificatesLogger(this.Dir, "Purger");
             log.Write(LogMessageType.Warning, "low disk");
+            log.Write(LogMessageType.Warning, "{quota}");
             log.Write(LogMessageType.Debug, "hidden");
             log.WriteException(Thrown("boom"), "purge of {0} failed", "box");
 
-            Assert.StartsWith("[Warn] [Purger] low disk\r\n[Error] [Purger] purge of box failed - boom\r\n\t", Untimed(this.ReadLog(baseName)));
+            Assert.StartsWith("[Warn] [Purger] low disk\r\n[Warn] [Purger] {quota}\r\n[Error] [Purger] purge of box failed - boom\r\n\t", Untimed(this.ReadLog(baseName)));
         }
     }
 }
