@@ -17,11 +17,6 @@ namespace Priveren.Messaging.Logging
     private static object logWriteLocker = new object();
 
     /// <summary>
-    /// An empty object array for log string formating.
-    /// </summary>
-    private static object[] emptyParam = new object[0];
-
-    /// <summary>
     /// Service name, such as "Productive Status Checker Service" in debug output
     /// </summary>
     internal string ServiceName { get; private set; }
@@ -46,8 +41,8 @@ namespace Priveren.Messaging.Logging
     [ExcludeFromCodeCoverage]
     public override void Write(LogMessageType type, string message)
     {
-      // Execute with empty parameter list
-      Write(type, message, SslCertificatesLogger.emptyParam);
+      // Execute with the message as the only parameter
+      Write(type, "{0}", message);
     }
 
     /// <summary>
