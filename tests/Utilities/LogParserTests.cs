@@ -24,6 +24,7 @@ namespace Priveren.Messaging.Tests.Utilities
             "01:15 10:32 SMTPD(00000B0B0B0B0001) MAIL FROM:<dave@example.com>",
             "01:15 10:33 SMTPD(0000000000000001) MAIL FROM:<alice@example.com>",
             "01:15 10:34 POP3D(00000C0C0C0C0001) USER alice@example.com",
+            "01:15 10:35 SMTPD(00000E0E0E0E0001) authenticated erin@example.com",
         };
 
         [Theory]
@@ -40,6 +41,15 @@ namespace Priveren.Messaging.Tests.Utilities
             Assert.Equal(new object[] { "0A1B2C3D", "00000A1B2C3D0002", "<alice@example.com>", "<bob@example.net>", "alice@example.com", "delivered_successfully" }, row.ItemArray.Take(6));
             Assert.Equal(Offsets(2, 6), ((List<Misc.LogMsgIndexes>)row[Misc.dataIndex]).Select(index => index.Start));
             Assert.Equal(Offsets(0, 6), search.SessionIDs["0A1B2C3D"].Select(index => index.Start));
+        }
+
+        [Fact]
+        public void DoGeneralSearch_TakesTheUserOfAnAuthenticatedLineWithoutComma()
+        {
+            LogSearch search = this.Search("erin");
+            LogParser.DoGeneralSearch(search, true, false);
+
+            Assert.Equal("erin@example.com", search.Results.Tables[0].Rows.Find("00000E0E0E0E0001")[4]);
         }
 
         [Fact]

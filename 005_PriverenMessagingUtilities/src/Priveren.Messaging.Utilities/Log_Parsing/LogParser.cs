@@ -192,7 +192,8 @@ namespace Priveren.Messaging.Utilities.Log_Parsing
                         else if (lineOfText.ToLower().Contains(") authenticated "))
                         {
                             int indexStart = lineOfText.ToLower().LastIndexOf(") authenticated ") + 16;
-                            LogRow[4] = (lineOfText.Substring(indexStart, lineOfText.IndexOf(',') - indexStart));
+                            int indexEnd = lineOfText.IndexOf(',', indexStart);
+                            LogRow[4] = (indexEnd < 0 ? lineOfText.Substring(indexStart) : lineOfText.Substring(indexStart, indexEnd - indexStart));
                         }
                         // if the line has status in it
                         else if (lineOfText.ToLower().Contains("status="))
