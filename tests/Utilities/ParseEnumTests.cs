@@ -13,16 +13,16 @@ namespace Priveren.Messaging.Tests.Utilities
         [InlineData(2, Misc.LogMsgStatus.failed_delivery_returned)]
         [InlineData("no_such_status", null)]
         [InlineData(null, null)]
+        [InlineData("", null)]
         public void Parse_ReturnsEnumValueOrNull(object value, Misc.LogMsgStatus? expected)
         {
             Assert.Equal(expected, ParseEnum.Parse<Misc.LogMsgStatus>(value));
         }
 
         [Fact]
-        public void Parse_RejectsNonEnumTypeAndEmptyValue()
+        public void Parse_RejectsNonEnumType()
         {
             Assert.Equal("Type given must be an Enum", Assert.Throws<Exception>(() => ParseEnum.Parse<int>("1")).Message);
-            Assert.Throws<Exception>(() => ParseEnum.Parse<Misc.LogMsgStatus>(string.Empty));
         }
     }
 }

@@ -17,8 +17,11 @@ namespace Priveren.Messaging.Utilities
 
             string stringValue = Value.ToString();
 
-            if (string.IsNullOrEmpty(stringValue) || !typeof(T).IsEnum)
+            if (!typeof(T).IsEnum)
                 throw new Exception("Type given must be an Enum");
+
+            if (string.IsNullOrEmpty(stringValue))
+                return null;
 
             T result;
             if (Enum.TryParse<T>(stringValue, true, out result))
