@@ -58,6 +58,7 @@ namespace Priveren.Messaging.Tests.WorkgroupShare
             Assert.Equal(Day(4, 1), read.Recurrence.PatternEndDate);
             Assert.Equal("draft first", Assert.Single(read.Notes).Text);
             Assert.NotNull(this.Source.GetProvider<WgsFolderProvider>().GetItem(this.Folder.Id).LastItemUpdate);
+            Assert.Null(this.tasks.GetItem(AddTask(this.Folder, null, Day(3, 2)).Id).Name);
         }
 
         [Theory]

@@ -56,8 +56,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 		private enum GetIdParameters
 		{
 			Owner = 0,
+			OwnerIsNull,
 			Folder,
-			Name
+			FolderIsNull,
+			Name,
+			NameIsNull
 		}
 
 		private enum GetItemCountParameter
@@ -251,8 +254,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 				{
 					idCommand.Connection = connection.Item;
 					Source.SetOptionalParameter(idCommand, (int)GetIdParameters.Owner, task.OwnerId);
+					Source.SetOptionalParameter(idCommand, (int)GetIdParameters.OwnerIsNull, task.OwnerId);
 					Source.SetOptionalParameter(idCommand, (int)GetIdParameters.Folder, task.Folder);
+					Source.SetOptionalParameter(idCommand, (int)GetIdParameters.FolderIsNull, task.Folder);
 					Source.SetOptionalParameter(idCommand, (int)GetIdParameters.Name, task.Name);
+					Source.SetOptionalParameter(idCommand, (int)GetIdParameters.NameIsNull, task.Name);
 					task.Id = (int)idCommand.ExecuteScalar();
 				}
 			}
@@ -624,10 +630,13 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 
 		private OdbcCommand createGetIdCommand()
 		{
-			OdbcCommand cmd = new OdbcCommand("select max([ID]) from Tasks where (Owner = ? and Folder = ? and Name = ?)");
+			OdbcCommand cmd = new OdbcCommand("select max([ID]) from Tasks where ((Owner = ? or (? is null and Owner is null)) and (Folder = ? or (? is null and Folder is null)) and (Name = ? or (? is null and Name is null)))");
 			Source.AddParameter(cmd, "Owner", OdbcType.Int);
+			Source.AddParameter(cmd, "OwnerIsNull", OdbcType.Int);
 			Source.AddParameter(cmd, "Folder", OdbcType.Int);
+			Source.AddParameter(cmd, "FolderIsNull", OdbcType.Int);
 			Source.AddParameter(cmd, "Name", OdbcType.NVarChar);
+			Source.AddParameter(cmd, "NameIsNull", OdbcType.NVarChar);
 			return cmd;
 		}
 
