@@ -44,8 +44,10 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 				{
 					id.Connection = acquisition.Item;
 					this.Source.SetOptionalParameter(id, (int)GetIdParameters.Name, address.Name);
+					this.Source.SetOptionalParameter(id, (int)GetIdParameters.NameIsNull, address.Name);
 					this.Source.SetOptionalParameter(id, (int)GetIdParameters.OwnerTable, address.OwnerTable);
 					this.Source.SetOptionalParameter(id, (int)GetIdParameters.OwnerId, address.OwnerId);
+					this.Source.SetOptionalParameter(id, (int)GetIdParameters.OwnerIdIsNull, address.OwnerId);
 					address.Id = (int)id.ExecuteScalar();
 				}
 			}
@@ -225,10 +227,12 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 		}
 		private OdbcCommand createGetIdCommand()
 		{
-			OdbcCommand command = new OdbcCommand("select max([ID]) from Addresses where (Name = ? and OwnerTable = ? and OwnerID = ?)");
+			OdbcCommand command = new OdbcCommand("select max([ID]) from Addresses where ((Name = ? or (? is null and Name is null)) and OwnerTable = ? and (OwnerID = ? or (? is null and OwnerID is null)))");
 			this.Source.AddParameter(command, "Name",			OdbcType.NVarChar);
+			this.Source.AddParameter(command, "NameIsNull",		OdbcType.NVarChar);
 			this.Source.AddParameter(command, "OwnerTable",		OdbcType.NVarChar);
 			this.Source.AddParameter(command, "OwnerID",		OdbcType.Int);
+			this.Source.AddParameter(command, "OwnerIDIsNull",	OdbcType.Int);
 			return command;
 		}
 		private OdbcCommand createUpdateCommand()
@@ -333,8 +337,10 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 		private enum GetIdParameters
 		{
 			Name,
+			NameIsNull,
 			OwnerTable,
 			OwnerId,
+			OwnerIdIsNull,
 		}
 		private enum GetAddressParameters
 		{
