@@ -117,8 +117,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 		private enum GetIdParameters
 		{
 			Owner,
+			OwnerNull,
 			Folder,
-			Name
+			FolderNull,
+			Name,
+			NameNull
 		}
 
 		private enum GetTaskParameters
@@ -281,8 +284,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 					createGetIdCommand();
 				getIdCommand.Connection = Source.Connection;
 				Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.Owner, task.OwnerId);
+				Source.SetRequiredParameter(getIdCommand, (int)GetIdParameters.OwnerNull, task.OwnerId.HasValue ? 0 : 1);
 				Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.Folder, task.Folder);
+				Source.SetRequiredParameter(getIdCommand, (int)GetIdParameters.FolderNull, task.Folder.HasValue ? 0 : 1);
 				Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.Name, task.Name);
+				Source.SetRequiredParameter(getIdCommand, (int)GetIdParameters.NameNull, task.Name != null ? 0 : 1);
 				Source.IncrementUsedTables(1);
 				task.Id = (int)getIdCommand.ExecuteScalar();
 
@@ -760,10 +766,13 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 		/// </summary>
 		private void createGetIdCommand()
 		{
-			getIdCommand = new OdbcCommand("select max([ID]) from Tasks where (Owner = ? and Folder = ? and Name = ?)");
+			getIdCommand = new OdbcCommand("select max([ID]) from Tasks where ((Owner = ? or (Owner is null and ? = 1)) and (Folder = ? or (Folder is null and ? = 1)) and (Name = ? or (Name is null and ? = 1)))");
 			Source.AddParameter(getIdCommand, "Owner", OdbcType.Int);
+			Source.AddParameter(getIdCommand, "OwnerNull", OdbcType.Int);
 			Source.AddParameter(getIdCommand, "Folder", OdbcType.Int);
+			Source.AddParameter(getIdCommand, "FolderNull", OdbcType.Int);
 			Source.AddParameter(getIdCommand, "Name", OdbcType.NText);
+			Source.AddParameter(getIdCommand, "NameNull", OdbcType.Int);
 		}
 
 		/// <summary>
@@ -1011,8 +1020,8 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 		{
 			if (dateTime.HasValue)
 			{
-				DateTime utcNow = DateTime.Now;
-				if (utcNow.IsDaylightSavingTime())
+				DateTime stored = dateTime.Value;
+				if (stored.IsDaylightSavingTime())
 					return dateTime.Value.AddHours(-1);
 			}
 			return dateTime;
