@@ -129,7 +129,7 @@ namespace Priveren.Messaging.WorkgroupShare
             string target = String.Empty;
             if (String.IsNullOrEmpty(Text))
             {
-                throw new NullReferenceException();
+                return target;
             }
             try
             {
