@@ -281,9 +281,9 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 					createGetIdCommand();
 				}
 				getIdCommand.Connection = Source.Connection;
-				Source.SetRequiredParameter(getIdCommand, (int)GetIdParameters.Owner, appointment.OwnerId);
-				Source.SetRequiredParameter(getIdCommand, (int)GetIdParameters.Folder, appointment.Folder);
-				Source.SetRequiredParameter(getIdCommand, (int)GetIdParameters.Name, appointment.Name);
+				Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.Owner, appointment.OwnerId);
+				Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.Folder, appointment.Folder);
+				Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.Name, appointment.Name);
 
 				Source.IncrementUsedTables(1);
 				appointment.Id = (int)getIdCommand.ExecuteScalar();
@@ -732,7 +732,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 
 		private void createGetIdCommand()
 		{
-			getIdCommand = new OdbcCommand("select max([ID]) from Appointments where (Owner = ? and Folder = ? and Name = ?)");
+			getIdCommand = new OdbcCommand("select max([ID]) from Appointments where ((Owner & '') = (? & '') and (Folder & '') = (? & '') and ([Name] & '') = (? & ''))");
 
 			Source.AddParameter(getIdCommand, "Owner", OdbcType.Int);
 			Source.AddParameter(getIdCommand, "Folder", OdbcType.Int);
