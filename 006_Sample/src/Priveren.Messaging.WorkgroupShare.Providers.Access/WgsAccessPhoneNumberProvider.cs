@@ -319,7 +319,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 
 		private void createGetIdCommand()
 		{
-			this.getIdCommand = new OdbcCommand("select max([ID]) from PhoneNumbers where (Name = ? and OwnerTable = ? and OwnerId = ?)");
+			this.getIdCommand = new OdbcCommand("select max([ID]) from PhoneNumbers where ((Name = ? or Name is null) and OwnerTable = ? and OwnerId = ?)");
 
 			this.Source.AddParameter(this.getIdCommand, "Name", OdbcType.NVarChar);
 			this.Source.AddParameter(this.getIdCommand, "OwnerTable", OdbcType.NVarChar);
