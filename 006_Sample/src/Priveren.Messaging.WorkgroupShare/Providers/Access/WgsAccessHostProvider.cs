@@ -40,8 +40,8 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 				SET LoginName = MID(LoginName, 1, INSTR(LoginName, ?) - 1) + ? + 
 				MID(LoginName, 
 					INSTR(LoginName, ?) + LEN(?), 
-					LEN(LoginName) - INSTR(LoginName, ?) - LEN(?) + 1)
-				WHERE INSTR(LoginName, ?) > 0";
+					LEN(LoginName))
+				WHERE INSTR(LoginName, ?) > 0 AND INSTR(LoginName, ?) + LEN(?) = LEN(LoginName) + 1";
 
 			OdbcCommand command = new OdbcCommand(sql);
 			Source.AddParameter(command, RenameHostParameters.oldHostname.ToString(), OdbcType.NVarChar);
@@ -61,8 +61,8 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 				SET Email = MID(Email, 1, INSTR(Email, ?) - 1) + ? + 
 				MID(Email, 
 					INSTR(Email, ?) + LEN(?), 
-					LEN(Email) - INSTR(Email, ?) - LEN(?) + 1)
-				WHERE INSTR(Email, ?) > 0";
+					LEN(Email))
+				WHERE INSTR(Email, ?) > 0 AND INSTR(Email, ?) + LEN(?) = LEN(Email) + 1";
 
 			OdbcCommand command = new OdbcCommand(sql);
 			Source.AddParameter(command, RenameHostParameters.oldHostname.ToString(), OdbcType.NVarChar);
@@ -80,6 +80,8 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 		public override void RenameHost(string oldHost, string newHost)
 		{
 			
+			oldHost = "@" + oldHost;
+			newHost = "@" + newHost;
 			//Update User LOGINNAME
 			using (TimedLock lc = TimedLock.Lock(Source.Connection))
 			{
