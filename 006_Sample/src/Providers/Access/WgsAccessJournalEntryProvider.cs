@@ -34,7 +34,9 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 		{
 			Owner = 0,
 			Folder = 1,
-			Name = 2
+			Name = 2,
+			OwnerIsNull = 3,
+			FolderIsNull = 4
 		}
 
 		enum GetJournalEntryParameters
@@ -130,9 +132,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 					createGetIdCommand();
 
 				getIdCommand.Connection = Source.Connection;
-				Source.SetRequiredParameter(getIdCommand, (int)GetIdParameters.Owner, journalEntry.OwnerId);
-				Source.SetRequiredParameter(getIdCommand, (int)GetIdParameters.Folder, journalEntry.Folder);
+				Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.Owner, journalEntry.OwnerId);
+				Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.Folder, journalEntry.Folder);
 				Source.SetRequiredParameter(getIdCommand, (int)GetIdParameters.Name, journalEntry.Name);
+				Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.OwnerIsNull, journalEntry.OwnerId);
+				Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.FolderIsNull, journalEntry.Folder);
 				Source.IncrementUsedTables(1);
 				journalEntry.Id = (int)getIdCommand.ExecuteScalar();
 
@@ -466,7 +470,8 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 		{
 			getIdCommand = new OdbcCommand(
 				"select max([ID]) from Journal "
-					+ "where (Owner = ? and Folder = ? and Name = ?)");
+					+ "where ((Owner = ? or Owner is null) and (Folder = ? or Folder is null) and Name = ? "
+					+ "and (Owner is not null or ? is null) and (Folder is not null or ? is null))");
 			getIdCommand.Parameters.Add(
 				GetIdParameters.Owner.ToString(),
 				OdbcType.Int);
@@ -476,6 +481,12 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 			getIdCommand.Parameters.Add(
 				GetIdParameters.Name.ToString(),
 				OdbcType.NVarChar);
+			getIdCommand.Parameters.Add(
+				GetIdParameters.OwnerIsNull.ToString(),
+				OdbcType.Int);
+			getIdCommand.Parameters.Add(
+				GetIdParameters.FolderIsNull.ToString(),
+				OdbcType.Int);
 		}
 
 		/// <summary>
