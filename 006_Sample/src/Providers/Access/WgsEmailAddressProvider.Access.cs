@@ -128,6 +128,9 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
                 Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.Name, emailAddress.Name);
                 Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.OwnerTable, emailAddress.OwnerTable);
                 Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.OwnerId, emailAddress.OwnerId);
+                Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.Name + 3, emailAddress.Name);
+                Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.OwnerTable + 3, emailAddress.OwnerTable);
+                Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.OwnerId + 3, emailAddress.OwnerId);
                 Source.IncrementUsedTables(1);
                 emailAddress.Id = (int)getIdCommand.ExecuteScalar();
             }
@@ -345,10 +348,14 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 
         private void createGetIdCommand()
         {
-            getIdCommand = new OdbcCommand("select max([ID]) from EmailAddresses where (Name = ? and OwnerTable = ? and OwnerId = ?)");
+            getIdCommand = new OdbcCommand("select max([ID]) from EmailAddresses where ((Name = ? or Name is null) and (OwnerTable = ? or OwnerTable is null) and (OwnerId = ? or OwnerId is null) " +
+                "and (Name is not null or ? is null) and (OwnerTable is not null or ? is null) and (OwnerId is not null or ? is null))");
             Source.AddParameter(getIdCommand, "Name", OdbcType.NVarChar);
             Source.AddParameter(getIdCommand, "OwnerTable", OdbcType.NVarChar);
             Source.AddParameter(getIdCommand, "OwnerId", OdbcType.Int);
+            Source.AddParameter(getIdCommand, "NameCheck", OdbcType.NVarChar);
+            Source.AddParameter(getIdCommand, "OwnerTableCheck", OdbcType.NVarChar);
+            Source.AddParameter(getIdCommand, "OwnerIdCheck", OdbcType.Int);
         }
 
         private void createUpdateCommand()
