@@ -17,8 +17,7 @@ namespace Priveren.Messaging.WorkgroupShare
         {
             if (dateTime != null)
             {
-                DateTime now = DateTime.Now;
-                if (now.IsDaylightSavingTime())
+                if (dateTime.Value.IsDaylightSavingTime())
                     return dateTime.Value.AddHours(-1);
                 else
                     return dateTime;
