@@ -1030,7 +1030,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
         private void createGetIdCommand()
         {
             this.getIdCommand = new OdbcCommand("select max([ID]) from Contacts " +
-                "where (Owner = ? and Folder = ? and Name = ?)");
+                "where ((Owner & '') = (? & '') and (Folder & '') = (? & '') and (Name & '') = (? & ''))");
             this.Source.AddParameter(this.getIdCommand, "Owner", OdbcType.Int);
             this.Source.AddParameter(this.getIdCommand, "Folder", OdbcType.Int);
             this.Source.AddParameter(this.getIdCommand, "Name", OdbcType.NText);
