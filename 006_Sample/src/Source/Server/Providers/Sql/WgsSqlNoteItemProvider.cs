@@ -80,9 +80,19 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 				using (PoolAcquisition<OdbcConnection> acq = source.Connections.AcquireDisposable())
 				{
 					command.Connection = acq.Item;
-					source.SetRequiredParameter(command, (int)GetIdParameters.Owner, note.OwnerId);
-					source.SetRequiredParameter(command, (int)GetIdParameters.Folder, note.Folder);
+					source.SetOptionalParameter(command, (int)GetIdParameters.Owner, note.OwnerId);
+					source.SetOptionalParameter(command, (int)GetIdParameters.Folder, note.Folder);
 					source.SetRequiredParameter(command, (int)GetIdParameters.Name, note.Name);
+					if (note.Folder == null)
+					{
+						command.CommandText = command.CommandText.Replace("Folder = ?", "Folder is null");
+						command.Parameters.RemoveAt((int)GetIdParameters.Folder);
+					}
+					if (note.OwnerId == null)
+					{
+						command.CommandText = command.CommandText.Replace("Owner = ?", "Owner is null");
+						command.Parameters.RemoveAt((int)GetIdParameters.Owner);
+					}
 					object result = (object)command.ExecuteScalar();
 					note.Id = (int)result;
 				}
