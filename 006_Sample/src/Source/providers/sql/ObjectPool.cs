@@ -69,7 +69,12 @@ namespace Priveren.Messaging.Diagnostics
             }
             catch
             {
-                Release(item);
+                lock (sync)
+                {
+                    createdCount--;
+                    Monitor.Pulse(sync);
+                }
+                onCleanup(ref item);
                 throw;
             }
             return new PoolAcquisition<T>(this, item);
