@@ -69,7 +69,9 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 
                 // set the optional parameters (ownertable and ownerid)
                 Source.SetOptionalParameter(command, (int)GetIdParameters.OwnerTable, note.OwnerTable);
+                Source.SetOptionalParameter(command, (int)GetIdParameters.OwnerTableCheck, note.OwnerTable);
                 Source.SetOptionalParameter(command, (int)GetIdParameters.OwnerId, note.OwnerId);
+                Source.SetOptionalParameter(command, (int)GetIdParameters.OwnerIdCheck, note.OwnerId);
 
                 // set the id field of the note
                 note.Id = (int)command.ExecuteScalar();
@@ -288,9 +290,12 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
         private OdbcCommand createGetIdCommand()
         {
             OdbcCommand command = new OdbcCommand("select max([ID]) " +
-                "from Notes where (OwnerTable = ? and OwnerID = ?)");
+                "from Notes where ((OwnerTable = ? or (OwnerTable is null and ? is null)) " +
+                "and (OwnerID = ? or (OwnerID is null and ? is null)))");
             Source.AddParameter(command, "OwnerTable", OdbcType.NVarChar);
+            Source.AddParameter(command, "OwnerTableCheck", OdbcType.NVarChar);
             Source.AddParameter(command, "OwnerID", OdbcType.Int);
+            Source.AddParameter(command, "OwnerIDCheck", OdbcType.Int);
 
             return command;
         }
@@ -412,7 +417,9 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
         private enum GetIdParameters
         {
             OwnerTable,
-            OwnerId
+            OwnerTableCheck,
+            OwnerId,
+            OwnerIdCheck
         }
 
         private enum GetNoteParameters
