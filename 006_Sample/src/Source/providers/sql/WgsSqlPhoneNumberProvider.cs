@@ -68,8 +68,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 
                 // set Name, OwnerTable, OwnerId parameters
                 Source.SetOptionalParameter(command, (int)GetIdParameters.Name, phoneNumber.Name);
+                Source.SetOptionalParameter(command, (int)GetIdParameters.NameNull, phoneNumber.Name);
                 Source.SetOptionalParameter(command, (int)GetIdParameters.OwnerTable, phoneNumber.OwnerTable);
+                Source.SetOptionalParameter(command, (int)GetIdParameters.OwnerTableNull, phoneNumber.OwnerTable);
                 Source.SetOptionalParameter(command, (int)GetIdParameters.OwnerId, phoneNumber.OwnerId);
+                Source.SetOptionalParameter(command, (int)GetIdParameters.OwnerIdNull, phoneNumber.OwnerId);
 
                 // set the id field of the phone number row
                 phoneNumber.Id = (int)command.ExecuteScalar();
@@ -280,10 +283,14 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 
         private OdbcCommand createGetIdCommand()
         {
-            OdbcCommand command = new OdbcCommand("select max([ID]) from PhoneNumbers where (Name = ? and OwnerTable = ? and OwnerId = ?)");
+            OdbcCommand command = new OdbcCommand("select max([ID]) from PhoneNumbers where ((Name = ? or (? is null and Name is null)) and " +
+                "(OwnerTable = ? or (? is null and OwnerTable is null)) and (OwnerId = ? or (? is null and OwnerId is null)))");
             Source.AddParameter(command, "Name", OdbcType.NVarChar);
+            Source.AddParameter(command, "NameNull", OdbcType.NVarChar);
             Source.AddParameter(command, "OwnerTable", OdbcType.NVarChar);
+            Source.AddParameter(command, "OwnerTableNull", OdbcType.NVarChar);
             Source.AddParameter(command, "OwnerId", OdbcType.Int);
+            Source.AddParameter(command, "OwnerIdNull", OdbcType.Int);
 
             return command;
         }
@@ -377,8 +384,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
         private enum GetIdParameters
         {
             Name,
+            NameNull,
             OwnerTable,
+            OwnerTableNull,
             OwnerId,
+            OwnerIdNull,
             Number
         }
 
