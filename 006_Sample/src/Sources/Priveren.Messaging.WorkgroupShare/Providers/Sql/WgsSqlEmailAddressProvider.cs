@@ -73,8 +73,10 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
                 {
                     idGetter.Connection = connection.Item;
                     this.Source.SetOptionalParameter<String>(idGetter, (int)GetIdParameters.Name, emailAddress.Name);
+                    this.Source.SetOptionalParameter<String>(idGetter, (int)GetIdParameters.NameIsNull, emailAddress.Name);
                     this.Source.SetOptionalParameter<String>(idGetter, (int)GetIdParameters.OwnerTable, emailAddress.OwnerTable);
                     this.Source.SetOptionalParameter<int?>(idGetter, (int)GetIdParameters.OwnerId, emailAddress.OwnerId);
+                    this.Source.SetOptionalParameter<int?>(idGetter, (int)GetIdParameters.OwnerIdIsNull, emailAddress.OwnerId);
                     emailAddress.Id = (int)idGetter.ExecuteScalar();
                 }
             }
@@ -326,12 +328,14 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
         private OdbcCommand createGetIdCommand()
         {
             OdbcCommand result = new OdbcCommand("select max([ID]) from EmailAddresses " +
-                "where (Name = ? and OwnerTable = ? and OwnerId = ?)");
+                "where ((Name = ? or (? is null and Name is null)) and OwnerTable = ? and (OwnerId = ? or (? is null and OwnerId is null)))");
 
             // Name, OwnerTable, OwnerId
             this.Source.AddParameter(result, "Name", OdbcType.NVarChar); // 1, AND where
-            this.Source.AddParameter(result, "OwnerTable", OdbcType.NVarChar); // 2, AND where
-            this.Source.AddParameter(result, "OwnerId", OdbcType.Int); // 3, AND where
+            this.Source.AddParameter(result, "NameIsNull", OdbcType.NVarChar); // 2, OR where
+            this.Source.AddParameter(result, "OwnerTable", OdbcType.NVarChar); // 3, AND where
+            this.Source.AddParameter(result, "OwnerId", OdbcType.Int); // 4, AND where
+            this.Source.AddParameter(result, "OwnerIdIsNull", OdbcType.Int); // 5, OR where
             return result;
         }
 
@@ -491,6 +495,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
             Name,
 
             /// <summary>
+            /// The [Name] field again, to match a null name.
+            /// </summary>
+            NameIsNull,
+
+            /// <summary>
             /// The [OwnerTable] field.
             /// </summary>
             OwnerTable,
@@ -499,6 +508,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
             /// The [OwnerId] field.
             /// </summary>
             OwnerId,
+
+            /// <summary>
+            /// The [OwnerId] field again, to match a null owner id.
+            /// </summary>
+            OwnerIdIsNull,
 
             /// <summary>
             /// The [Address] field.
