@@ -177,7 +177,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
                 {
                     command2.Connection = connection.Item;
 
-                    command2.CommandText = "select [ID] from Users where [Name] = ? and [Email] = ? and [LoginName] = ?";
+                    command2.CommandText = "select max([ID]) from Users where [Name] = ? and [Email] = ? and [LoginName] = ?";
                     command2.Parameters.AddWithValue("Name", user.Name);
                     command2.Parameters.AddWithValue("Email", user.Email);
                     command2.Parameters.AddWithValue("LoginName", user.LoginName);
