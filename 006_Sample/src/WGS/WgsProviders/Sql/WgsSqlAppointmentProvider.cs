@@ -109,9 +109,12 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql {
 			using (OdbcCommand getIdCommand = createGetIdCommand()) {
 				using (PoolAcquisition<OdbcConnection> connection = Source.Connections.AcquireDisposable()) {
 					getIdCommand.Connection = connection.Item;
-					Source.SetRequiredParameter(getIdCommand, (int)GetIdParameters.Owner, appointment.OwnerId);
-					Source.SetRequiredParameter(getIdCommand, (int)GetIdParameters.Folder, appointment.Folder);
-					Source.SetRequiredParameter(getIdCommand, (int)GetIdParameters.Name, appointment.Name);
+					Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.Owner, appointment.OwnerId);
+					Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.OwnerIsNull, appointment.OwnerId);
+					Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.Folder, appointment.Folder);
+					Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.FolderIsNull, appointment.Folder);
+					Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.Name, appointment.Name);
+					Source.SetOptionalParameter(getIdCommand, (int)GetIdParameters.NameIsNull, appointment.Name);
 					appointment.Id = (int)getIdCommand.ExecuteScalar();
 				}
 			}
@@ -571,8 +574,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql {
 
 		private enum GetIdParameters {
 			Owner,
+			OwnerIsNull,
 			Folder,
-			Name
+			FolderIsNull,
+			Name,
+			NameIsNull
 		}
 
 		private enum GetItemCountParameter {
@@ -712,10 +718,13 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql {
 		}
 
 		private OdbcCommand createGetIdCommand() {
-			OdbcCommand result = new OdbcCommand("select max([ID]) from Appointments where (Owner = ? and Folder = ? and Name = ?)");
+			OdbcCommand result = new OdbcCommand("select max([ID]) from Appointments where ((Owner = ? or (? is null and Owner is null)) and (Folder = ? or (? is null and Folder is null)) and (Name = ? or (? is null and Name is null)))");
 			Source.AddParameter(result, "Owner", OdbcType.Int);
+			Source.AddParameter(result, "OwnerIsNull", OdbcType.Int);
 			Source.AddParameter(result, "Folder", OdbcType.Int);
+			Source.AddParameter(result, "FolderIsNull", OdbcType.Int);
 			Source.AddParameter(result, "Name", OdbcType.NVarChar);
+			Source.AddParameter(result, "NameIsNull", OdbcType.NVarChar);
 			return result;
 		}
 
