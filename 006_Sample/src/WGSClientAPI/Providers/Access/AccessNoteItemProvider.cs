@@ -46,7 +46,9 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 		enum GetIdParameters
 		{
 			Owner,
+			OwnerNull,
 			Folder,
+			FolderNull,
 			Name,
 		}
 
@@ -220,8 +222,10 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 				}
 
 				getIdCommand.Connection = this.Source.Connection;
-				this.Source.SetRequiredParameter<int?>(getIdCommand, (int)GetIdParameters.Owner, note.OwnerId);
-				this.Source.SetRequiredParameter<int?>(getIdCommand, (int)GetIdParameters.Folder, note.Folder);
+				this.Source.SetOptionalParameter<int?>(getIdCommand, (int)GetIdParameters.Owner, note.OwnerId);
+				this.Source.SetOptionalParameter<int?>(getIdCommand, (int)GetIdParameters.OwnerNull, note.OwnerId);
+				this.Source.SetOptionalParameter<int?>(getIdCommand, (int)GetIdParameters.Folder, note.Folder);
+				this.Source.SetOptionalParameter<int?>(getIdCommand, (int)GetIdParameters.FolderNull, note.Folder);
 				if (note.Name.Length < 250)
 				{
 					this.Source.SetRequiredParameter<string>(getIdCommand, (int)GetIdParameters.Name, note.Name);
@@ -647,17 +651,21 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 
 		private void createGetIdCommand()
 		{
-			this.getIdCommand = new OdbcCommand("select max([ID]) from NoteItems where (Owner = ? and Folder = ? and Name = ?)");
+			this.getIdCommand = new OdbcCommand("select max([ID]) from NoteItems where (((Owner = ?) or (Owner is null and ? is null)) and ((Folder = ?) or (Folder is null and ? is null)) and Name = ?)");
 			this.getIdCommand.Parameters.Add("Owner", OdbcType.Int);
+			this.getIdCommand.Parameters.Add("OwnerNull", OdbcType.Int);
 			this.getIdCommand.Parameters.Add("Folder", OdbcType.Int);
+			this.getIdCommand.Parameters.Add("FolderNull", OdbcType.Int);
 			this.getIdCommand.Parameters.Add("Name", OdbcType.NVarChar);
 		}
 
 		private void createGetIdCommandLongName()
 		{
-			this.getIdCommandLongName = new OdbcCommand("select max([ID]) from NoteItems where (Owner = ? and Folder = ? and Name like ?)");
+			this.getIdCommandLongName = new OdbcCommand("select max([ID]) from NoteItems where (((Owner = ?) or (Owner is null and ? is null)) and ((Folder = ?) or (Folder is null and ? is null)) and Name like ?)");
 			this.getIdCommandLongName.Parameters.Add("Owner", OdbcType.Int);
+			this.getIdCommandLongName.Parameters.Add("OwnerNull", OdbcType.Int);
 			this.getIdCommandLongName.Parameters.Add("Folder", OdbcType.Int);
+			this.getIdCommandLongName.Parameters.Add("FolderNull", OdbcType.Int);
 			this.getIdCommandLongName.Parameters.Add("Name", OdbcType.NVarChar);
 		}
 
