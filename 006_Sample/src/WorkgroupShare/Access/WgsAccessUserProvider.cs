@@ -110,7 +110,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 				{
 					command2.Connection = Source.Connection;
 
-					command2.CommandText = "select [ID] from Users where [Name] = ? and [Email] = ? and [LoginName] = ?";
+					command2.CommandText = "select max([ID]) from Users where [Name] = ? and [Email] = ? and [LoginName] = ?";
 					command2.Parameters.AddWithValue("Name", user.Name);
 					command2.Parameters.AddWithValue("Email", user.Email);
 					command2.Parameters.AddWithValue("LoginName", user.LoginName);
