@@ -60,12 +60,14 @@ namespace Priveren.Messaging.Tests.WorkgroupShare
             var users = source.GetProvider<WgsUserProvider>();
             int ann = users.AddUser(new WgsUser { Name = "Ann", LoginName = "ann@old.com", Email = "ann@old.com" });
             int bob = users.AddUser(new WgsUser { Name = "Bob", LoginName = "bob@other.com", Email = "bob@other.com" });
+            int carol = users.AddUser(new WgsUser { Name = "Carol", LoginName = "carol@bold.com", Email = "carol@bold.com" });
 
             source.GetProvider<WgsHostProvider>().RenameHost("old.com", "new.com");
 
             Assert.Equal("ann@new.com", users.GetItem(ann).LoginName);
             Assert.Equal("ann@new.com", users.GetItem(ann).Email);
             Assert.Equal("bob@other.com", users.GetItem(bob).LoginName);
+            Assert.Equal("carol@bold.com", users.GetItem(carol).LoginName);
         }
     }
 }

@@ -78,11 +78,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
             {
                 cmd.Connection = cnxn.Item;
 
-                Source.SetRequiredParameter(cmd, (int)RenameHostParameters.oldHost1, oldHost);
-                Source.SetRequiredParameter(cmd, (int)RenameHostParameters.newHost1, newHost);
-                Source.SetRequiredParameter(cmd, (int)RenameHostParameters.oldHost2, oldHost);
-                Source.SetRequiredParameter(cmd, (int)RenameHostParameters.newHost2, newHost);
-                Source.SetRequiredParameter(cmd, (int)RenameHostParameters.oldHost3, "%" + oldHost);
+                Source.SetRequiredParameter(cmd, (int)RenameHostParameters.oldHost1, "@" + oldHost);
+                Source.SetRequiredParameter(cmd, (int)RenameHostParameters.newHost1, "@" + newHost);
+                Source.SetRequiredParameter(cmd, (int)RenameHostParameters.oldHost2, "@" + oldHost);
+                Source.SetRequiredParameter(cmd, (int)RenameHostParameters.newHost2, "@" + newHost);
+                Source.SetRequiredParameter(cmd, (int)RenameHostParameters.oldHost3, "%@" + oldHost);
 
                 cmd.ExecuteNonQuery(); // Execute the command
 
