@@ -119,8 +119,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
         private enum GetIdParameters
         {
             Owner,
+            OwnerIsNull,
             Folder,
-            Name
+            FolderIsNull,
+            Name,
+            NameIsNull
         }
 
         private enum UpdateParameters
@@ -341,8 +344,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
             {
                 command.Connection = acquiredConnection.Item;
                 source.SetOptionalParameter(command, (int)GetIdParameters.Owner, contact.Owner);
+                source.SetOptionalParameter(command, (int)GetIdParameters.OwnerIsNull, contact.Owner);
                 source.SetOptionalParameter(command, (int)GetIdParameters.Folder, contact.Folder);
+                source.SetOptionalParameter(command, (int)GetIdParameters.FolderIsNull, contact.Folder);
                 source.SetOptionalParameter(command, (int)GetIdParameters.Name, contact.Name);
+                source.SetOptionalParameter(command, (int)GetIdParameters.NameIsNull, contact.Name);
                 contact.Id = (int)command.ExecuteScalar();
             }
 
@@ -935,10 +941,13 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 
         private OdbcCommand createGetIdCommand()
         {
-            OdbcCommand command = new OdbcCommand("select max([ID]) from Contacts where (Owner = ? and Folder = ? and Name = ?)");
+            OdbcCommand command = new OdbcCommand("select max([ID]) from Contacts where ((Owner = ? or (? is null and Owner is null)) and (Folder = ? or (? is null and Folder is null)) and (Name = ? or (? is null and Name is null)))");
             source.AddParameter(command, "Owner", OdbcType.Int);
+            source.AddParameter(command, "OwnerIsNull", OdbcType.Int);
             source.AddParameter(command, "Folder", OdbcType.Int);
+            source.AddParameter(command, "FolderIsNull", OdbcType.Int);
             source.AddParameter(command, "Name", OdbcType.NVarChar);
+            source.AddParameter(command, "NameIsNull", OdbcType.NVarChar);
 
             return command;
         }
