@@ -12,7 +12,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
         private enum DeleteParameters : int { Id = 0 };
         private enum ExistsParameters : int { Id = 0 };
         private enum GetItemParameters : int { Id = 0 };
-        private enum GetIdParameters : int { Src = 0, SrcType, Dst, DstType };
+        private enum GetIdParameters : int { Src = 0, SrcCheck, SrcType, SrcTypeCheck, Dst, DstCheck, DstType, DstTypeCheck };
 
         WgsSqlProviderSource source;
 
@@ -70,9 +70,13 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
                 idCommand.Connection = connection.Item;
 
                 Source.SetOptionalParameter(idCommand, (Int32)GetIdParameters.Src, item.ShareRecipient);
+                Source.SetOptionalParameter(idCommand, (Int32)GetIdParameters.SrcCheck, item.ShareRecipient);
                 Source.SetOptionalParameter(idCommand, (Int32)GetIdParameters.SrcType, item.ShareRecipientType);
+                Source.SetOptionalParameter(idCommand, (Int32)GetIdParameters.SrcTypeCheck, item.ShareRecipientType);
                 Source.SetOptionalParameter(idCommand, (Int32)GetIdParameters.Dst, item.Share);
+                Source.SetOptionalParameter(idCommand, (Int32)GetIdParameters.DstCheck, item.Share);
                 Source.SetOptionalParameter(idCommand, (Int32)GetIdParameters.DstType, item.ShareType);
+                Source.SetOptionalParameter(idCommand, (Int32)GetIdParameters.DstTypeCheck, item.ShareType);
 
                 item.Id = (Int32)idCommand.ExecuteScalar();
             }
@@ -240,12 +244,16 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
         {
             OdbcCommand command = new OdbcCommand();
 
-            command.CommandText = "select max([ID]) from ACL where (Src = ? and SrcType = ? and Dst = ? and DstType = ?)";
+            command.CommandText = "select max([ID]) from ACL where ((Src = ? or (Src is null and ? is null)) and (SrcType = ? or (SrcType is null and ? is null)) and (Dst = ? or (Dst is null and ? is null)) and (DstType = ? or (DstType is null and ? is null)))";
 
             Source.AddParameter(command, "Src", OdbcType.Int);
+            Source.AddParameter(command, "SrcCheck", OdbcType.Int);
             Source.AddParameter(command, "SrcType", OdbcType.Int);
+            Source.AddParameter(command, "SrcTypeCheck", OdbcType.Int);
             Source.AddParameter(command, "Dst", OdbcType.Int);
+            Source.AddParameter(command, "DstCheck", OdbcType.Int);
             Source.AddParameter(command, "DstType", OdbcType.Int);
+            Source.AddParameter(command, "DstTypeCheck", OdbcType.Int);
 
             return command;
         }
