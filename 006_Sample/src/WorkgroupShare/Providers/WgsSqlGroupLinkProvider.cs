@@ -127,13 +127,10 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
             }
 
             // Some (ODBC) drivers will not report the identifier correctly on execute, so we re-fetch
-            OdbcCommand idCommand = createGetIdCommand();
+            OdbcCommand idCommand = createGetInsertedIdCommand(groupLink);
             using (PoolAcquisition<OdbcConnection> connection = Source.Connections.AcquireDisposable())
             {
                 idCommand.Connection = connection.Item;
-
-                Source.SetOptionalParameter(idCommand, (Int32)GetIdParameters.Group, groupLink.GroupId);
-                Source.SetOptionalParameter(idCommand, (Int32)GetIdParameters.User, groupLink.UserId);
 
                 groupLink.Id = (Int32)idCommand.ExecuteScalar();
                 return groupLink.Id;
@@ -315,6 +312,31 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 
             Source.AddParameter(command, "Group", OdbcType.Int);
             Source.AddParameter(command, "User", OdbcType.Int);
+
+            return command;
+        }
+
+        private OdbcCommand createGetInsertedIdCommand(WgsGroupLink groupLink)
+        {
+            OdbcCommand command = new OdbcCommand();
+
+            StringBuilder text = new StringBuilder("select max([ID]) from GroupLinks where (");
+            text.Append(groupLink.GroupId == null ? "[Group] is null" : "[Group] = ?");
+            text.Append(" and ");
+            text.Append(groupLink.UserId == null ? "[User] is null" : "[User] = ?");
+            text.Append(")");
+            command.CommandText = text.ToString();
+
+            if (groupLink.GroupId != null)
+            {
+                Source.AddParameter(command, "Group", OdbcType.Int);
+                command.Parameters[command.Parameters.Count - 1].Value = groupLink.GroupId;
+            }
+            if (groupLink.UserId != null)
+            {
+                Source.AddParameter(command, "User", OdbcType.Int);
+                command.Parameters[command.Parameters.Count - 1].Value = groupLink.UserId;
+            }
 
             return command;
         }
