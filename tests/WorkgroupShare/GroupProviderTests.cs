@@ -35,9 +35,11 @@ namespace Priveren.Messaging.Tests.WorkgroupShare
             groups.AddGroup(group);
 
             group.Name = "Marketing";
+            group.Created = new DateTime(2020, 1, 1);
             groups.UpdateGroup(group);
 
             Assert.Equal("Marketing", groups.GetItem(group.Id).Name);
+            Assert.Equal(new DateTime(2020, 1, 1), groups.GetItem(group.Id).Created);
             Assert.False(groups.GroupExists("Sales"));
         }
 

@@ -172,7 +172,8 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
                 Source.SetOptionalParameter(command, (Int32)UpdateParameters.WMGroupId, group.WMGroupId);
                 Source.SetOptionalParameter(command, (Int32)UpdateParameters.ADGuid, group.ADGuid);
                 Source.SetOptionalParameter(command, (Int32)UpdateParameters.SID, group.SID);
-                group.Created = datetime;
+                if (!group.Created.HasValue)
+                    group.Created = datetime;
                 Source.SetOptionalParameter(command, (Int32)AddParameters.Created, group.Created);
                 group.Modified = datetime;
                 Source.SetOptionalParameter(command, (Int32)AddParameters.Modified, group.Modified);
