@@ -69,10 +69,12 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql {
 
 		private enum GetIdParameters {
 			Recurrence = 0,
-			Deleted = 1,
-			OriginalStart = 2,
-			AllDay = 3,
-			Reminder = 4
+			RecurrenceIsNull = 1,
+			Deleted = 2,
+			OriginalStart = 3,
+			OriginalStartIsNull = 4,
+			AllDay = 5,
+			Reminder = 6
 		}
 
 		/// <summary>
@@ -141,9 +143,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql {
 				using (PoolAcquisition<OdbcConnection> acquisition = this.Source.Connections.AcquireDisposable()) {
 					command.Connection = acquisition.Item as OdbcConnection;
 
-					this.Source.SetRequiredParameter (command, (int) GetIdParameters.Recurrence, recurrenceException.Recurrence);
+					this.Source.SetOptionalParameter (command, (int) GetIdParameters.Recurrence, recurrenceException.Recurrence);
+					this.Source.SetOptionalParameter (command, (int) GetIdParameters.RecurrenceIsNull, recurrenceException.Recurrence);
 					this.Source.SetRequiredParameter (command, (int) GetIdParameters.Deleted, recurrenceException.Deleted);
-					this.Source.SetRequiredParameter (command, (int) GetIdParameters.OriginalStart, recurrenceException.OriginalStart);
+					this.Source.SetOptionalParameter (command, (int) GetIdParameters.OriginalStart, recurrenceException.OriginalStart);
+					this.Source.SetOptionalParameter (command, (int) GetIdParameters.OriginalStartIsNull, recurrenceException.OriginalStart);
 					this.Source.SetRequiredParameter (command, (int) GetIdParameters.AllDay, recurrenceException.AllDayEvent);
 					this.Source.SetRequiredParameter (command, (int) GetIdParameters.Reminder, recurrenceException.Reminder);
 					
@@ -475,11 +479,13 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql {
 		/// </summary>
 		/// <returns>An initialized <see cref="OdbcCommand"/> with parameters already set.</returns>
 		private OdbcCommand createGetIdCommand () {
-			OdbcCommand command = new OdbcCommand ("select max([ID]) from RecurrenceExceptions where (Recurrence = ? and Deleted = ? and OriginalStart = ? and AllDay = ? and Reminder = ?)");
+			OdbcCommand command = new OdbcCommand ("select max([ID]) from RecurrenceExceptions where ((Recurrence = ? or (Recurrence is null and ? is null)) and Deleted = ? and (OriginalStart = ? or (OriginalStart is null and ? is null)) and AllDay = ? and Reminder = ?)");
 
 			this.Source.AddParameter (command, "Recurrence", OdbcType.Int);
+			this.Source.AddParameter (command, "RecurrenceIsNull", OdbcType.Int);
 			this.Source.AddParameter (command, "Deleted", OdbcType.Bit);
 			this.Source.AddParameter (command, "OriginalStart", OdbcType.DateTime);
+			this.Source.AddParameter (command, "OriginalStartIsNull", OdbcType.DateTime);
 			this.Source.AddParameter (command, "AllDay", OdbcType.Bit);
 			this.Source.AddParameter (command, "Reminder", OdbcType.Bit);
 
