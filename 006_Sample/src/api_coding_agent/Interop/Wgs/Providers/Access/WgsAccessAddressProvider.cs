@@ -26,8 +26,10 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access {
 
         private enum GetIdParameters : int {
             Name,
+            NameIsNull,
             OwnerTable,
-            OwnerId
+            OwnerId,
+            OwnerIdIsNull
         };
 
         private enum GetAddressParameters : int {
@@ -118,8 +120,10 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access {
                 getIdCommand.Connection = Source.Connection;
 
                 Source.SetOptionalParameter<string>(getIdCommand, (int)GetIdParameters.Name, address.Name);
+                Source.SetOptionalParameter<string>(getIdCommand, (int)GetIdParameters.NameIsNull, address.Name);
                 Source.SetOptionalParameter<string>(getIdCommand, (int)GetIdParameters.OwnerTable, address.OwnerTable);
                 Source.SetOptionalParameter<int?>(getIdCommand, (int)GetIdParameters.OwnerId, address.OwnerId);
+                Source.SetOptionalParameter<int?>(getIdCommand, (int)GetIdParameters.OwnerIdIsNull, address.OwnerId);
 
                 Source.IncrementUsedTables(1);
                 address.Id = (int)getIdCommand.ExecuteScalar();
@@ -295,10 +299,12 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access {
         }
 
         private void createGetIdCommand() {
-            getIdCommand = new OdbcCommand("select max([ID]) from Addresses where (Name = ? and OwnerTable = ? and OwnerID = ?)");
+            getIdCommand = new OdbcCommand("select max([ID]) from Addresses where ((Name = ? or (? is null and Name is null)) and OwnerTable = ? and (OwnerID = ? or (? is null and OwnerID is null)))");
             Source.AddParameter(getIdCommand, "Name", OdbcType.NVarChar);
+            Source.AddParameter(getIdCommand, "NameIsNull", OdbcType.NVarChar);
             Source.AddParameter(getIdCommand, "OwnerTable", OdbcType.NVarChar);
             Source.AddParameter(getIdCommand, "OwnerID", OdbcType.Int);
+            Source.AddParameter(getIdCommand, "OwnerIDIsNull", OdbcType.Int);
         }
 
         private void createUpdateCommand() {
