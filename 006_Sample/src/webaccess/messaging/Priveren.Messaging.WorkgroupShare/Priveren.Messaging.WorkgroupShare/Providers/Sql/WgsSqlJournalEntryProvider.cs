@@ -63,8 +63,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
     private enum GetIdParameters
     {
       Owner,
+      OwnerIsNull,
       Folder,
+      FolderIsNull,
       Name,
+      NameIsNull,
     }
     #endregion
 
@@ -251,14 +254,17 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
       // build the command
       return new OdbcCommand
         (
-        "select max([ID]) from Journal where (Owner = ? and Folder = ? and Name = ?)"
+        "select max([ID]) from Journal where ((Owner = ? or (? is null and Owner is null)) and (Folder = ? or (? is null and Folder is null)) and (Name = ? or (? is null and Name is null)))"
         )
         {
           Parameters =
           {
             {"Owner", OdbcType.Int},
+            {"OwnerIsNull", OdbcType.Int},
             {"Folder", OdbcType.Int},
+            {"FolderIsNull", OdbcType.Int},
             {"Name", OdbcType.NVarChar},
+            {"NameIsNull", OdbcType.NVarChar},
           }
         };
     }
@@ -455,9 +461,12 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
       using (PoolAcquisition<OdbcConnection> connection = Source.Connections.AcquireDisposable())
       {
         command.Connection = connection.Item;
-        Source.SetRequiredParameter<int?>(command, (int)GetIdParameters.Owner, journalEntry.OwnerId);
-        Source.SetRequiredParameter<int?>(command, (int)GetIdParameters.Folder, journalEntry.Folder);
-        Source.SetRequiredParameter<string>(command, (int)GetIdParameters.Name, journalEntry.Name);
+        Source.SetOptionalParameter<int?>(command, (int)GetIdParameters.Owner, journalEntry.OwnerId);
+        Source.SetOptionalParameter<int?>(command, (int)GetIdParameters.OwnerIsNull, journalEntry.OwnerId);
+        Source.SetOptionalParameter<int?>(command, (int)GetIdParameters.Folder, journalEntry.Folder);
+        Source.SetOptionalParameter<int?>(command, (int)GetIdParameters.FolderIsNull, journalEntry.Folder);
+        Source.SetOptionalParameter<string>(command, (int)GetIdParameters.Name, journalEntry.Name);
+        Source.SetOptionalParameter<string>(command, (int)GetIdParameters.NameIsNull, journalEntry.Name);
 
         journalEntry.Id = (int)command.ExecuteScalar();
       }
