@@ -24,7 +24,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 
 		private enum GetIdParameters
 		{
-			Recurrence, Deleted, OriginalStart, AllDay, Reminder
+			Recurrence, RecurrenceIsNull, Deleted, OriginalStart, OriginalStartIsNull, AllDay, Reminder
 		}
 
 		private enum GetRecurrenceParameters
@@ -101,9 +101,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 					createGetIdCommand();
 
 				getIdCommand.Connection = Source.Connection;
-                Source.SetRequiredParameter<int?>(getIdCommand, (int)GetIdParameters.Recurrence, recurrenceException.Recurrence);
+                Source.SetOptionalParameter<int?>(getIdCommand, (int)GetIdParameters.Recurrence, recurrenceException.Recurrence);
+                Source.SetOptionalParameter<int?>(getIdCommand, (int)GetIdParameters.RecurrenceIsNull, recurrenceException.Recurrence);
                 Source.SetRequiredParameter<bool>(getIdCommand, (int)GetIdParameters.Deleted, recurrenceException.Deleted);
-                Source.SetRequiredParameter<DateTime?>(getIdCommand, (int)GetIdParameters.OriginalStart, recurrenceException.OriginalStart);
+                Source.SetOptionalParameter<DateTime?>(getIdCommand, (int)GetIdParameters.OriginalStart, recurrenceException.OriginalStart);
+                Source.SetOptionalParameter<DateTime?>(getIdCommand, (int)GetIdParameters.OriginalStartIsNull, recurrenceException.OriginalStart);
                 Source.SetRequiredParameter<bool>(getIdCommand, (int)GetIdParameters.AllDay, recurrenceException.AllDayEvent);
 				Source.SetRequiredParameter<bool>(getIdCommand, (int)GetIdParameters.Reminder, recurrenceException.Reminder);
 				Source.IncrementUsedTables(1);
@@ -369,11 +371,13 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 
 		private void createGetIdCommand()
 		{
-			getIdCommand = new OdbcCommand("select max([ID]) from RecurrenceExceptions where (Recurrence = ? and Deleted = ? and OriginalStart = ? and AllDay = ? and Reminder = ?)");
+			getIdCommand = new OdbcCommand("select max([ID]) from RecurrenceExceptions where ((Recurrence = ? or (Recurrence is null and ? is null)) and Deleted = ? and (OriginalStart = ? or (OriginalStart is null and ? is null)) and AllDay = ? and Reminder = ?)");
 
 			Source.AddParameter(getIdCommand, "Recurrence", OdbcType.Int);
+			Source.AddParameter(getIdCommand, "RecurrenceIsNull", OdbcType.Int);
 			Source.AddParameter(getIdCommand, "Deleted", OdbcType.Bit);
 			Source.AddParameter(getIdCommand, "OriginalStart", OdbcType.DateTime);
+			Source.AddParameter(getIdCommand, "OriginalStartIsNull", OdbcType.DateTime);
 			Source.AddParameter(getIdCommand, "AllDay", OdbcType.Bit);
 			Source.AddParameter(getIdCommand, "Reminder", OdbcType.Bit);
 		}
