@@ -42,7 +42,9 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 		private enum GetIdParameters
 		{
 			OwnerTable,
+			OwnerTableCheck,
 			OwnerId,
+			OwnerIdCheck,
 		}
 
 		private enum GetNoteParameters
@@ -127,7 +129,9 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 				this.getIdCommand.Connection = this.Source.Connection;
 
 				this.Source.SetOptionalParameter(this.getIdCommand, (int)GetIdParameters.OwnerTable, note.OwnerTable);
+				this.Source.SetOptionalParameter(this.getIdCommand, (int)GetIdParameters.OwnerTableCheck, note.OwnerTable);
 				this.Source.SetOptionalParameter(this.getIdCommand, (int)GetIdParameters.OwnerId, note.OwnerId);
+				this.Source.SetOptionalParameter(this.getIdCommand, (int)GetIdParameters.OwnerIdCheck, note.OwnerId);
 
 				this.Source.IncrementUsedTables(1);
 
@@ -338,10 +342,13 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 
 		private void createGetIdCommand()
 		{
-			this.getIdCommand = new OdbcCommand("select max([ID]) from Notes where (OwnerTable = ? and OwnerID = ?)");
+			this.getIdCommand = new OdbcCommand("select max([ID]) from Notes where ((OwnerTable = ? or (OwnerTable is null and ? is null)) " +
+				"and (OwnerID = ? or (OwnerID is null and ? is null)))");
 
 			this.Source.AddParameter(this.getIdCommand, "OwnerTable", OdbcType.NVarChar);
+			this.Source.AddParameter(this.getIdCommand, "OwnerTableCheck", OdbcType.NVarChar);
 			this.Source.AddParameter(this.getIdCommand, "OwnerID", OdbcType.Int);
+			this.Source.AddParameter(this.getIdCommand, "OwnerIDCheck", OdbcType.Int);
 		}
 
 		private void createUpdateCommand()
