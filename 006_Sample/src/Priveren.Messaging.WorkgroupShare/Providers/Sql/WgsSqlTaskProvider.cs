@@ -189,7 +189,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 		public override void Add(WgsTask task)
 		{
 			DateTime currentDateTime = DateTime.Now;
-			//adjusting to deal with the daylight savings government decree, Bug 25105.
+			//adjusting to deal with the daylight savings government decree.
 			if (currentDateTime.IsDaylightSavingTime())
 				currentDateTime = currentDateTime.ToUniversalTime().AddHours(1);
 			else
@@ -246,7 +246,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 				}
 			}
 
-			// Bug 24393 - handling task (one which doesn't have a recurrence) with duration longer than 
+			// Handling task (one which doesn't have a recurrence) with duration longer than 
 			// a day. Get task id for this task.
 			using (OdbcCommand idCommand = createGetIdCommand())
 			{
@@ -349,7 +349,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 			}
             
 			DateTime currentDateTime = DateTime.Now;
-			//dealing with daylight savings time, U.S government decree, see Bug 25105
+			//dealing with daylight savings time, U.S government decree
 			if (currentDateTime.IsDaylightSavingTime()) currentDateTime = currentDateTime.ToUniversalTime().AddHours(1);
 			else currentDateTime = currentDateTime.ToUniversalTime();
 			updateTaskRelatedRecords(task, false);
