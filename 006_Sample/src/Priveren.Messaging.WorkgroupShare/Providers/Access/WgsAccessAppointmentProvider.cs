@@ -595,7 +595,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 			{
 				if (getItemsByDateCommand == null)
 				{
-					createGetItemsByDateDommand();
+					createGetItemsByDateCommand();
 				}
 
 				Source.ResetConnection();
@@ -797,7 +797,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 			Source.AddParameter(getModifiedItemsCommand, "Modified", OdbcType.DateTime);
 		}
 
-		private void createGetItemsByDateDommand()
+		private void createGetItemsByDateCommand()
 		{
 		getItemsByDateCommand = new OdbcCommand(
 		@"SELECT Appointments.[ID], Appointments.[Name], Appointments.[Start], Appointments.[Duration], 

@@ -619,7 +619,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 			using (TimedLock.Lock(Source.Connection))
 			{
 				if (getItemsByDateCommand == null)
-					createGetItemsByDateDommand();
+					createGetItemsByDateCommand();
 				Source.ResetConnection();
 				getItemsByDateCommand.Connection = Source.Connection;
 				Source.SetRequiredParameter(getItemsByDateCommand, (int)GetItemsByDateRangeParameters.FolderID, folderId);
@@ -815,7 +815,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 		/// <summary>
 		/// Create GetItemsByDate command
 		/// </summary>
-		private void createGetItemsByDateDommand()
+		private void createGetItemsByDateCommand()
 		{
 			getItemsByDateCommand = new OdbcCommand(Resources.GetTasksByDateRangeAccessQuery);
 			Source.AddParameter(getItemsByDateCommand, "FolderID", OdbcType.Int);

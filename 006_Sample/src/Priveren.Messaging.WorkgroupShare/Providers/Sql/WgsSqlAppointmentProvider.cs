@@ -417,7 +417,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql {
 		/// <param name="rangeEnd">End of the date range.</param>
 		/// <param name="appointments">A reference to the appointment object to be populated with data from the records in the database.</param>
 		public override void GetItemsByDate(int folderId, DateTime rangeStart, DateTime rangeEnd, WgsAppointmentCollection appointments) {
-			using (OdbcCommand getCmd = createGetItemsByDateDommand()) {
+			using (OdbcCommand getCmd = createGetItemsByDateCommand()) {
 				using (PoolAcquisition<OdbcConnection> connection = Source.Connections.AcquireDisposable()) {
 					getCmd.Connection = connection.Item;
 					Source.SetRequiredParameter(getCmd, (int)GetItemsByDateParameters.Id, folderId);
@@ -782,7 +782,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql {
 			return result;
 		}
 
-		private OdbcCommand createGetItemsByDateDommand() {
+		private OdbcCommand createGetItemsByDateCommand() {
 			OdbcCommand result = new OdbcCommand("SELECT Appointments.[ID], Appointments.[Name], Appointments.[Start], Appointments.[Duration],        Appointments.[Owner], Appointments.[Folder], Appointments.[Created], Appointments.[Modified],        Appointments.[Location], Appointments.[Reminder], Appointments.[RemindTime],        Appointments.[AllDay], Appointments.[Private], Appointments.[Recurrence], Appointments.[BusyStatus],        Appointments.[Categories], Appointments.[After], Appointments.[NextReminder], Appointments.[LabelColour],        Appointments.[OptionalAttendees], Appointments.[RequiredAttendees], Appointments.[Contacts],        Appointments.[MessageClass], Appointments.[FormDescription], Appointments.[FormDescription2],        Appointments.[PriverenTimeZone], Appointments.[GlobalId], Appointments.[SequenceNumber], Appointments.[Importance],        Appointments.[FlagDueBy], Appointments.[Organizer] FROM Appointments " +
 				"LEFT JOIN Recurrences ON Appointments.Recurrence = Recurrences.ID" +
 				" WHERE Folder = ? " +

@@ -510,7 +510,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 
 		public override void GetItemsByDate(int folderId, DateTime rangeStart, DateTime rangeEnd, WgsTaskCollection tasks)
 		{
-			using (OdbcCommand getItemsByDateCommand = createGetItemsByDateDommand())
+			using (OdbcCommand getItemsByDateCommand = createGetItemsByDateCommand())
 			{
 				using (PoolAcquisition<OdbcConnection> connection = Source.Connections.AcquireDisposable())
 				{
@@ -678,7 +678,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 			return cmd;
 		}
 
-		private OdbcCommand createGetItemsByDateDommand()
+		private OdbcCommand createGetItemsByDateCommand()
 		{
 			OdbcCommand cmd = new OdbcCommand(Resources.GetTasksByDateRangeSqlQuery);
 			Source.AddParameter(cmd, "FolderID", OdbcType.Int);
