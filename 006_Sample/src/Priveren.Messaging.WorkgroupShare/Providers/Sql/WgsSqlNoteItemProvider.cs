@@ -93,8 +93,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 						command.CommandText = command.CommandText.Replace("Owner = ?", "Owner is null");
 						command.Parameters.RemoveAt((int)GetIdParameters.Owner);
 					}
-					object result = (object)command.ExecuteScalar();
-					note.Id = (int)result;
+					note.Id = (int)command.ExecuteScalar();
 				}
 			}
 
