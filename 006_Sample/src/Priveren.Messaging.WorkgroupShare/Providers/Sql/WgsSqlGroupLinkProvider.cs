@@ -16,7 +16,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
         private enum DeleteAllParameters : int { Group = 0 };
         private enum GetGroupLinksParameters : int { Group = 0 };
         private enum GetGroupLinkParameters : int { Id = 0 };
-        private enum GetIdParameters : int { Group = 0, User };
+        private enum GetIdParameters : int { Group = 0, GroupIsNull, User, UserIsNull };
 
         WgsSqlProviderSource source;
 
@@ -127,10 +127,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
             }
 
             // Some (ODBC) drivers will not report the identifier correctly on execute, so we re-fetch
-            OdbcCommand idCommand = createGetInsertedIdCommand(groupLink);
+            OdbcCommand idCommand = createGetIdCommand();
             using (PoolAcquisition<OdbcConnection> connection = Source.Connections.AcquireDisposable())
             {
                 idCommand.Connection = connection.Item;
+                setGetIdParameters(idCommand, groupLink);
 
                 groupLink.Id = (Int32)idCommand.ExecuteScalar();
                 return groupLink.Id;
@@ -194,8 +195,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
                 using (PoolAcquisition<OdbcConnection> connection = Source.Connections.AcquireDisposable())
                 {
                     command.Connection = connection.Item;
-                    Source.SetOptionalParameter(command, (Int32)GetIdParameters.Group, groupLink.GroupId);
-                    Source.SetOptionalParameter(command, (Int32)GetIdParameters.User, groupLink.UserId);
+                    setGetIdParameters(command, groupLink);
 
                     DeleteGroupLink((Int32)command.ExecuteScalar());
                 }
@@ -308,37 +308,22 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
         {
             OdbcCommand command = new OdbcCommand();
 
-            command.CommandText = "select max([ID]) from GroupLinks where ([Group] = ? and [User] = ?)";
+            command.CommandText = "select max([ID]) from GroupLinks where (([Group] = ? or (? is null and [Group] is null)) and ([User] = ? or (? is null and [User] is null)))";
 
             Source.AddParameter(command, "Group", OdbcType.Int);
+            Source.AddParameter(command, "GroupIsNull", OdbcType.Int);
             Source.AddParameter(command, "User", OdbcType.Int);
+            Source.AddParameter(command, "UserIsNull", OdbcType.Int);
 
             return command;
         }
 
-        private OdbcCommand createGetInsertedIdCommand(WgsGroupLink groupLink)
+        private void setGetIdParameters(OdbcCommand command, WgsGroupLink groupLink)
         {
-            OdbcCommand command = new OdbcCommand();
-
-            StringBuilder text = new StringBuilder("select max([ID]) from GroupLinks where (");
-            text.Append(groupLink.GroupId == null ? "[Group] is null" : "[Group] = ?");
-            text.Append(" and ");
-            text.Append(groupLink.UserId == null ? "[User] is null" : "[User] = ?");
-            text.Append(")");
-            command.CommandText = text.ToString();
-
-            if (groupLink.GroupId != null)
-            {
-                Source.AddParameter(command, "Group", OdbcType.Int);
-                command.Parameters[command.Parameters.Count - 1].Value = groupLink.GroupId;
-            }
-            if (groupLink.UserId != null)
-            {
-                Source.AddParameter(command, "User", OdbcType.Int);
-                command.Parameters[command.Parameters.Count - 1].Value = groupLink.UserId;
-            }
-
-            return command;
+            Source.SetOptionalParameter(command, (Int32)GetIdParameters.Group, groupLink.GroupId);
+            Source.SetOptionalParameter(command, (Int32)GetIdParameters.GroupIsNull, groupLink.GroupId);
+            Source.SetOptionalParameter(command, (Int32)GetIdParameters.User, groupLink.UserId);
+            Source.SetOptionalParameter(command, (Int32)GetIdParameters.UserIsNull, groupLink.UserId);
         }
 
         private void readGroupLink(OdbcDataReader reader, WgsGroupLink groupLink)
