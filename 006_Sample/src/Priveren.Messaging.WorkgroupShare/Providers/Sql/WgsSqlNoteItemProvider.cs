@@ -81,18 +81,10 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 				{
 					command.Connection = acq.Item;
 					source.SetOptionalParameter(command, (int)GetIdParameters.Owner, note.OwnerId);
+					source.SetOptionalParameter(command, (int)GetIdParameters.OwnerIsNull, note.OwnerId);
 					source.SetOptionalParameter(command, (int)GetIdParameters.Folder, note.Folder);
+					source.SetOptionalParameter(command, (int)GetIdParameters.FolderIsNull, note.Folder);
 					source.SetRequiredParameter(command, (int)GetIdParameters.Name, note.Name);
-					if (note.Folder == null)
-					{
-						command.CommandText = command.CommandText.Replace("Folder = ?", "Folder is null");
-						command.Parameters.RemoveAt((int)GetIdParameters.Folder);
-					}
-					if (note.OwnerId == null)
-					{
-						command.CommandText = command.CommandText.Replace("Owner = ?", "Owner is null");
-						command.Parameters.RemoveAt((int)GetIdParameters.Owner);
-					}
 					note.Id = (int)command.ExecuteScalar();
 				}
 			}
@@ -470,8 +462,10 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 		private enum GetIdParameters
 		{
 			Owner = 0,
-			Folder = 1,
-			Name = 2
+			OwnerIsNull = 1,
+			Folder = 2,
+			FolderIsNull = 3,
+			Name = 4
 		}
 
 		/// <summary>
@@ -576,12 +570,14 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 		private OdbcCommand createGetIdCommand()
 		{
 			return new OdbcCommand(
-				"select max([ID]) from NoteItems where (Owner = ? and Folder = ? and Name = ?)")
+				"select max([ID]) from NoteItems where ((Owner = ? or (? is null and Owner is null)) and (Folder = ? or (? is null and Folder is null)) and Name = ?)")
 				{
 					Parameters =
 					{
 						{ "Owner", OdbcType.Int},
+						{ "OwnerIsNull", OdbcType.Int},
 						{ "Folder", OdbcType.Int},
+						{ "FolderIsNull", OdbcType.Int},
 						{ "Name", OdbcType.NVarChar},
 					}
 				};
