@@ -25,6 +25,8 @@ namespace Priveren.Messaging.Tests.WorkgroupShare
             Assert.Equal("S-1-5-21", read.SID);
             Assert.True(groups.GroupExists("Sales"));
             Assert.Equal(id, Assert.Single(groups.GetItems()).Id);
+            int unnamed = groups.AddGroup(new WgsGroup { WMGroupId = 5 });
+            Assert.Equal(5, groups.GetItem(unnamed).WMGroupId);
         }
 
         [Fact]

@@ -33,14 +33,17 @@ namespace Priveren.Messaging.Tests.WorkgroupShare
         [Theory]
         [InlineData(typeof(WgsSqlProviderSource))]
         [InlineData(typeof(WgsAccessProviderSource))]
-        public void AddedEntryIsReadBackAsJournalItem(Type sourceType)
+        public void NewEntryIsAddedOnUpdateAndReadBackAsJournalItemWithItsNotes(Type sourceType)
         {
             OpenJournal(sourceType);
 
-            WgsJournalEntry entry = AddEntry(this.Folder, "Call with Bob");
+            var entry = new WgsJournalEntry { Name = "Call with Bob", OwnerId = this.Folder.Owner, Folder = this.Folder.Id, Categories = "Calls" };
+            entry.Notes.Add(new WgsNote { Text = "asked for a quote" });
+            this.journal.Update(entry);
 
             WgsJournalEntry read = this.journal.GetItem(entry.Id);
             Assert.Equal("Call with Bob", read.Name);
+            Assert.Equal("asked for a quote", Assert.Single(read.Notes).Text);
             Assert.Equal("Calls", read.Categories);
             Assert.Equal(this.Folder.Id, read.Folder);
             Assert.Equal("IPM.Journal", read.MessageClass);

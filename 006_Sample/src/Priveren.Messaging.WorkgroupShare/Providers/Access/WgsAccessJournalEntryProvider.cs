@@ -140,6 +140,8 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 				Source.IncrementUsedTables(1);
 				journalEntry.Id = (int)getIdCommand.ExecuteScalar();
 
+				updateJournalEntryNotes(journalEntry);
+
 				// Update folder cached item update date
 				if (journalEntry.Folder != null)
 				{
@@ -592,6 +594,8 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Access
 			journalEntry.Notes.ClearDeletedItems();
 			foreach (WgsNote note in journalEntry.Notes)
 			{
+				note.OwnerId = journalEntry.Id;
+				note.OwnerTable = "Journal";
 				noteProvider.Update(note);
 			}
 		}

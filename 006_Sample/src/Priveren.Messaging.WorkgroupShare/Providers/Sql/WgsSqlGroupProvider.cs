@@ -13,7 +13,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
         private enum DeleteParameters : int { Id = 0 };
         private enum ExistsParameters : int { Name = 0 };
         private enum GetGroupParameters : int { Id = 0 };
-        private enum GetIdParameters : int { Name = 0 };
+        private enum GetIdParameters : int { Name = 0, NameIsNull = 1 };
 
         WgsSqlProviderSource source;
         WgsSqlGroupLinkProvider groupLinkProvider = new WgsSqlGroupLinkProvider();
@@ -139,6 +139,7 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
                 idCommand.Connection = connection.Item;
 
                 Source.SetOptionalParameter(idCommand, (Int32)GetIdParameters.Name, group.Name);
+                Source.SetOptionalParameter(idCommand, (Int32)GetIdParameters.NameIsNull, group.Name);
 
                 group.Id = (Int32)idCommand.ExecuteScalar();
                 return group.Id;
@@ -303,9 +304,10 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
         {
             OdbcCommand command = new OdbcCommand();
 
-            command.CommandText = "select max([ID]) from Groups where (Name = ?)";
+            command.CommandText = "select max([ID]) from Groups where (Name = ? or (? is null and Name is null))";
 
             Source.AddParameter(command, "Name", OdbcType.NVarChar);
+            Source.AddParameter(command, "NameIsNull", OdbcType.NVarChar);
 
             return command;
         }

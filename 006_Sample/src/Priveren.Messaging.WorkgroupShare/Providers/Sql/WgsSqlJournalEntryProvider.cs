@@ -403,7 +403,11 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 
       // update all the current items
       foreach (WgsNote note in journalEntry.Notes)
+      {
+        note.OwnerId = journalEntry.Id;
+        note.OwnerTable = "Journal";
         noteProvider.Update(note);
+      }
     }
 
     //------------------------------------------------------------
@@ -470,6 +474,9 @@ namespace Priveren.Messaging.WorkgroupShare.Providers.Sql
 
         journalEntry.Id = (int)command.ExecuteScalar();
       }
+
+      // add notes
+      updateJournalEntryNotes(journalEntry);
 
       // update the folder's modified date
       if (journalEntry.Folder != null)
